@@ -30,7 +30,7 @@ namespace MagicDagger
         //####################   other methods   ######################
         public Mat3 lookAt(in Vec3 target, in Vec3 eye)
         {
-            // Small nudge added to the forward vector's z when it is parallel to Up and the cross
+            // Small nudge added to the forward vector's x when it is parallel to Up and the cross
             // product collapses.
             const float NULL = 0.0001f;
 
@@ -42,9 +42,8 @@ namespace MagicDagger
             Vn = Vec3.CrossProduct(E, Vec3.Up).NormalizedCopy();//To the east
             if (Vn.Length == 0)
             {
-                E.z += NULL;
-                // The result of this call is discarded, so Vn stays zero after this branch.
-                Vec3.CrossProduct(E, Vec3.Up).NormalizedCopy();//To the east everytime
+                E.x += NULL;
+                Vn = Vec3.CrossProduct(E, Vec3.Up).NormalizedCopy();//To the east everytime
             }
             // Third axis is perpendicular to both the sideways axis and the forward axis.
             Dt = Vec3.CrossProduct(Vn, E);
