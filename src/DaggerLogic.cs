@@ -230,17 +230,17 @@ namespace MagicDagger
                                 }
                             }
                         }
-                        // Victim is killed
-                        KillAgentCheat(null, attachedAgent);
+                        // Victim is killed, the blow credited to the thrower
+                        KillAgentCheat(attackerAgent, attachedAgent);
 
                         // first second if
-                        if (SecondCible != null)
+                        if (SecondCible != null && missile.Ricochet > 0)
                         {
                             RicochetDagger(missile, SecondCible, distancecMin);
                         }
                         else
                         {
-                            // With no teammate nearby, the chain ends at this victim.
+                            // With no teammate nearby, or no ricochet left, the chain ends at this victim.
                             missile.Ricochet = 0;
                         }
                     }
@@ -257,6 +257,9 @@ namespace MagicDagger
                         if (attackerAgent.Equipment[missile.slot].Ammo == 0)
                         {
                             /// We find the good slot
+                            // The shooter's own dagger, with the gloss of 1 that it was thrown with.
+                            sve_Ammo = missile.ammo;
+                            sve_Ammo.SetRandomGlossMultiplier(1);
                             attackerAgent.EquipWeaponToExtraSlotAndWield(ref sve_Ammo);
                         }
                         // Removing the entry frees the shooter for a new tracked throw.
@@ -333,7 +336,7 @@ namespace MagicDagger
         private static string _ammoHC;
         
         /// <summary>
-        /// Last dagger seen thrown; it is handed back to whichever shooter's chain ends next.
+        /// Last dagger seen thrown; at a chain's end it takes that shooter's own dagger, which is handed back.
         /// </summary>
         private MissionWeapon sve_Ammo = new MissionWeapon();
 

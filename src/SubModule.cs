@@ -20,7 +20,11 @@ namespace MagicDagger
             // Matches every item whose id contains "ricochet_", while only "ricochet_dagger" is
             // checked and granted below.
             mission.AddMissionBehaviour(new DaggerLogic("ricochet_"));
-            checkWeapon("ricochet_dagger");
+            // Outside a campaign, or with the hero in no party, there is no roster to grant to.
+            if (Hero.MainHero != null && Hero.MainHero.PartyBelongedTo != null)
+            {
+                checkWeapon("ricochet_dagger");
+            }
         }
 
         private void CheckRosterEquip(string ItemID)

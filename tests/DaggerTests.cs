@@ -87,6 +87,15 @@ namespace Tests
             Assert.IsType<DaggerLogic>(Assert.Single(next.MissionBehaviours));
             Assert.Same(Dagger, Assert.Single(Hero.MainHero.PartyBelongedTo.ItemRoster).EquipmentElement.Item);
             Assert.Equal("Weapon added : Ricochet Dagger" + Environment.NewLine, shown.ToString());
+
+            // Outside a campaign, or with the hero in no party, the logic is still added.
+            foreach (Hero mainHero in new[] { null, new Hero { PartyBelongedTo = null } })
+            {
+                Hero.MainHero = mainHero;
+                Mission custom = new Mission();
+                Module.OnMissionBehaviourInitialize(custom);
+                Assert.IsType<DaggerLogic>(Assert.Single(custom.MissionBehaviours));
+            }
         }
 
         [Fact]
