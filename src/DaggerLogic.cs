@@ -151,10 +151,6 @@ namespace MagicDagger
                 if (SveAmmo.CurrentUsageItem.Item.StringId.Contains(_ammoHC)
                                                 && SveAmmo.GlossMultiplier == 1)
                 {
-                    //The idea is that you dont destroy the weapon in case of theres no more reserve in agent's belt
-                    //So critical assignation
-                    sve_Ammo = SveAmmo;
-
                     // One dagger in flight per shooter; a second throw while one is tracked is
                     // left to normal game handling.
                     if (!Shoot.ContainsKey(shooterAgent.Index))
@@ -336,7 +332,7 @@ namespace MagicDagger
         private static string _ammoHC;
         
         /// <summary>
-        /// Last dagger seen thrown; at a chain's end it takes that shooter's own dagger, which is handed back.
+        /// The dagger handed back at a chain's end: that shooter's own dagger, with gloss 1.
         /// </summary>
         private MissionWeapon sve_Ammo = new MissionWeapon();
 
