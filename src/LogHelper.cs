@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using StopWatchType = System.Diagnostics.Stopwatch;
 namespace MagicDagger
 {
     internal class LogHelper
