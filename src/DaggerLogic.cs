@@ -24,7 +24,7 @@ namespace MagicDagger
         {
             // Stored in a static field, so the last constructed instance sets the id for all
             // instances.
-            _ammoHC = DaggerID;
+            _daggerId = DaggerID;
         }
 
         //####################   other methods   ######################
@@ -32,7 +32,7 @@ namespace MagicDagger
         {
             // Small nudge added to the forward vector's x when it is parallel to Up and the cross
             // product collapses.
-            const float NULL = 0.0001f;
+            const float Nudge = 0.0001f;
 
             Vec3 Dt, Vn;
             Vec3 E = (target - eye).NormalizedCopy();
@@ -42,7 +42,7 @@ namespace MagicDagger
             Vn = Vec3.CrossProduct(E, Vec3.Up).NormalizedCopy();//To the east
             if (Vn.Length == 0)
             {
-                E.x += NULL;
+                E.x += Nudge;
                 Vn = Vec3.CrossProduct(E, Vec3.Up).NormalizedCopy();//To the east everytime
             }
             // Third axis is perpendicular to both the sideways axis and the forward axis.
@@ -148,7 +148,7 @@ namespace MagicDagger
                                       ?    shooterAgent.Equipment[weaponIndex] : shooterAgent.Equipment[weaponIndex].AmmoWeapon;
                 // Only a dagger with an unchanged gloss of 1 is tracked, which excludes missiles
                 // already relaunched by RicochetDagger.
-                if (SveAmmo.CurrentUsageItem.Item.StringId.Contains(_ammoHC)
+                if (SveAmmo.CurrentUsageItem.Item.StringId.Contains(_daggerId)
                                                 && SveAmmo.GlossMultiplier == 1)
                 {
                     // One dagger in flight per shooter; a second throw while one is tracked is
@@ -208,7 +208,7 @@ namespace MagicDagger
                         Agent SecondCible = null;
                         // Starting bound above the 11 search radius, so any active ally found in
                         // range replaces it.
-                        float distancecMin = 999f;
+                        float distanceMin = 999f;
 
                         // Candidates are the victim's own team, so the dagger keeps hitting that
                         // side.
@@ -219,9 +219,9 @@ namespace MagicDagger
                             if (agent.IsActive() && agent.Index != attachedAgent.Index)
                             {
                                 float distanceEntreCibles = agent.Position.Distance(attachedAgent.Position);
-                                if (distancecMin > distanceEntreCibles)
+                                if (distanceMin > distanceEntreCibles)
                                 {
-                                    distancecMin = distanceEntreCibles;
+                                    distanceMin = distanceEntreCibles;
                                     SecondCible = agent;
                                 }
                             }
@@ -232,7 +232,7 @@ namespace MagicDagger
                         // first second if
                         if (SecondCible != null && missile.Ricochet > 0)
                         {
-                            RicochetDagger(missile, SecondCible, distancecMin);
+                            RicochetDagger(missile, SecondCible, distanceMin);
                         }
                         else
                         {
@@ -329,7 +329,7 @@ namespace MagicDagger
         //###### Datas variables
         private static Dictionary<int, DaggerStack> Shoot = new Dictionary<int, DaggerStack>();
 
-        private static string _ammoHC;
+        private static string _daggerId;
         
         /// <summary>
         /// The dagger handed back at a chain's end: that shooter's own dagger, with gloss 1.
