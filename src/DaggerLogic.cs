@@ -102,10 +102,7 @@ namespace MagicDagger
             // A gloss multiplier of 2 marks this weapon as already handled; the shoot handler only
             // accepts a multiplier of 1, so relaunched daggers are not registered again.
             _ammoWeapon.SetRandomGlossMultiplier(2);
-            // Five hits in total before the dagger stops ricocheting.
-            Int16 ric = 5;
             Vec3 Direction = velocity;
-            float bspeed = (_ammoWeapon.CurrentUsageItem.MissileSpeed);
             // Normalize returns the original length, so speed keeps the launch speed while
             // Direction becomes a unit vector.
             float speed = Direction.Normalize();
@@ -115,12 +112,13 @@ namespace MagicDagger
                                  pos = position,
                                  dir = Direction,
                                  ori = orientation,
-                                 bspeed = bspeed,
+                                 bspeed = _ammoWeapon.CurrentUsageItem.MissileSpeed,
                                  speed = speed,
                                  Rigd = hasRigidBody,
                                  obj = null,
                                  idx = forcedMissileIndex,
-                                 Ricochet = ric,
+                                 // Five hits in total before the dagger stops ricocheting.
+                                 Ricochet = 5,
                                  slot = slot};
 
             //###### adding this missile to the dictionary with shooter as key
@@ -287,15 +285,14 @@ namespace MagicDagger
                 blow.DamageType = DamageTypes.Blunt;
                 blow.BoneIndex = agent.Monster.HeadLookDirectionBoneIndex;
                 blow.Position = agent.Position;
-                blow.Position.z = blow.Position.z + agent.GetEyeGlobalHeight();
+                blow.Position.z += agent.GetEyeGlobalHeight();
                 blow.BaseMagnitude = 2000f;
                 blow.WeaponRecord.FillWith(null, -1, -1);
                 blow.InflictedDamage = 2000;
                 // Unit vector along the agent's local x axis, turned into world space to give the
                 // blow's swing direction.
                 Vec3 v = new Vec3(1f, 0f, 0f, -1f);
-                MatrixFrame frame = agent.Frame;
-                blow.SwingDirection = frame.rotation.TransformToParent(v);
+                blow.SwingDirection = agent.Frame.rotation.TransformToParent(v);
                 blow.SwingDirection.Normalize();
                 blow.Direction = blow.SwingDirection;
                 blow.DamageCalculated = true;

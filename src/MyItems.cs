@@ -12,7 +12,7 @@ namespace MagicDagger
 
             // A weight of 1 only for matching ids makes the random pick return one of the items
             // with that id.
-            return ItemObject.All.GetRandomElement<ItemObject>((ItemObject a) => (a.StringId == stringID)  ? 1f : 0f);
+            return ItemObject.All.GetRandomElement(a => a.StringId == stringID ? 1f : 0f);
         }
     }
 }
