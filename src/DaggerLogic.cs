@@ -227,7 +227,6 @@ namespace MagicDagger
                         // Victim is killed, the blow credited to the thrower
                         KillAgentCheat(attackerAgent, attachedAgent);
 
-                        // first second if
                         if (SecondCible != null && missile.Ricochet > 0)
                         {
                             RicochetDagger(missile, SecondCible, distanceMin);
@@ -243,14 +242,12 @@ namespace MagicDagger
                         // Hitting scenery or a non-human (such as a mount) ends the chain.
                         missile.Ricochet = 0;
                     }
-                    // second if
                     if (missile.Ricochet < 1)
                     {
                         // The dagger is only given back when the thrower's slot has run empty, so
                         // a stack that still holds ammo is not topped up.
                         if (attackerAgent.Equipment[missile.slot].Ammo == 0)
                         {
-                            /// We find the good slot
                             // The shooter's own dagger, with the gloss of 1 that it was thrown with.
                             sve_Ammo = missile.ammo;
                             sve_Ammo.SetRandomGlossMultiplier(1);
